@@ -1,0 +1,497 @@
+using System;
+using System.Linq;
+using System.Configuration;
+using FirebirdSql.Data.FirebirdClient;
+using System.Data;
+using System.IO;
+
+
+namespace FireB
+{
+    public   class  iU1_Table
+    {
+        private string _Fname;
+        private int _Uid;
+        private int _Field01;
+        private int _Autono;
+        private string _FNAME;
+        private string _LANEM;
+        private string _SNAME;
+        private string _PHONE;
+        private string _MOB;
+        private string _EMAIL;
+         private MemoryStream _img;
+  
+
+
+        static string connstring = ConfigurationManager.AppSettings["DBPathDef"].ToString();
+
+     
+
+        static string  connstring1 = ConfigurationManager.AppSettings["DBPathDef1"].ToString();
+
+        
+
+        public   void OpenCon()
+        {
+
+            cnn.Open(); 
+
+         }
+        public   void CloseCon()
+        {
+
+              cnn.Close();
+
+        }
+
+  
+        public FbConnection cnn = new FbConnection(connstring);
+
+       public iU1_Table()
+        {
+ 
+        }
+#region   Methods
+
+        public static DataTable  iU1_TableD()
+        {
+            try
+            {
+
+             iU1_Table iU1_TableD = new iU1_Table();
+             iU1_TableD.OpenCon();
+                DataTable dataTablered = new DataTable();
+                FbDataAdapter dataAdapter1 = new FbDataAdapter();
+              
+                 FbCommand command = new FbCommand("SELECTUSER", iU1_TableD.cnn);
+                 command.CommandType = CommandType.StoredProcedure;
+
+                dataAdapter1.SelectCommand = command;
+                 dataAdapter1.Fill(dataTablered);
+
+                  iU1_TableD.CloseCon();
+                return   dataTablered;
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+
+            }
+
+        }
+       public  iU1_Table (string _uids)
+        {
+            try
+            {
+
+              iU1_Table  iU1_TableD = new iU1_Table ();
+             
+                DataSet dataset = new DataSet();
+                FbDataAdapter dataAdapter = new FbDataAdapter();
+                 
+                FbCommand command = new FbCommand("SELECTUSERNO", cnn);
+                command.Parameters.Add("@ID", FbDbType.Integer).Value =Convert.ToInt32(_uids);
+
+                command.CommandType = CommandType.StoredProcedure;
+
+                dataAdapter.SelectCommand = command;
+                dataAdapter.Fill(dataset, "tab");
+
+                if (dataset.Tables[0].Rows.Count > 0)
+                {
+
+                    DataRow dr = dataset.Tables[0].Rows[0];
+
+
+                    if (!dr["USERNAME"].Equals(DBNull.Value) ) this.FName = ((string)dr["USERNAME"]);
+                    if (!dr["FNAME"].Equals(DBNull.Value)) this.FNAME = ((string)dr["FNAME"]);
+                    if (!dr["LNAME"].Equals(DBNull.Value)) this.LNAME = ((string)dr["LNAME"]);
+                    if (!dr["SNAME"].Equals(DBNull.Value)) this.SNAME = ((string)dr["SNAME"]);
+                    if (!dr["PHONE"].Equals(DBNull.Value)) this.PHONE = ((string)dr["PHONE"]);
+                    if (!dr["MOB"].Equals(DBNull.Value)) this.MOB = ((string)dr["MOB"]);
+
+             
+                    if (!dr["IMG"].Equals(DBNull.Value))
+                    {
+
+                    byte[] image = (byte[])dr["IMG"];
+                    MemoryStream memo = new MemoryStream(image);
+                    this.Image = memo;
+                    }
+               
+                    if (!dr["FNAME"].Equals(DBNull.Value)) this.FNAME = ((string)dr["FNAME"]);
+                    if (!dr["EMAIL"].Equals(DBNull.Value)) this.EMAIL = ((string)dr["EMAIL"]);
+
+
+                    this.AutoNo = Convert.ToInt32(dr["AUTONO"]);
+
+
+                }
+
+                iU1_TableD.cnn.Close();
+
+
+
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+
+            }
+        }
+
+       
+    
+
+        public void Save()
+                   {
+
+                       byte[] byts = null;
+
+                       try
+                       {
+                           FbCommand command = new FbCommand("INSERTUSER", cnn);
+                           command.CommandType = CommandType.StoredProcedure;
+
+                           command.Parameters.Add("@USERNAME", FbDbType.VarChar).Value = this._Fname;
+                                          
+                           command.Parameters.Add("@F_NAME", FbDbType.VarChar).Value = _FNAME;
+                           command.Parameters.Add("@L_NAME", FbDbType.VarChar).Value = _LANEM;
+                           command.Parameters.Add("@S_NAME", FbDbType.VarChar).Value = _SNAME;
+                           command.Parameters.Add("@PHONE", FbDbType.VarChar).Value = _PHONE;
+                           command.Parameters.Add("@MOB", FbDbType.VarChar).Value = _MOB;
+                           command.Parameters.Add("@EMAIL", FbDbType.VarChar).Value = _EMAIL;
+
+                           if (this._img !=null)  byts = this._img.ToArray();
+                               
+                           command.Parameters.Add("@IMG", FbDbType.Binary).Value = byts;
+                           command.Connection.Open();
+                           command.ExecuteNonQuery();
+
+                       }
+                       catch (Exception ex)
+                       {
+                           throw ex;
+
+                       }
+                   }
+
+        public void Update()
+        {
+            byte[] byts = null;
+            try
+            {
+
+
+                FbCommand command = new FbCommand("UPDATEUSER", cnn);
+                command.CommandType = CommandType.StoredProcedure;
+
+                command.Parameters.Add("@USERNAME", FbDbType.VarChar).Value = this._Fname;
+ 
+                command.Parameters.Add("@F_NAME", FbDbType.VarChar).Value = _FNAME;
+                command.Parameters.Add("@L_NAME", FbDbType.VarChar).Value = _LANEM;
+                command.Parameters.Add("@S_NAME", FbDbType.VarChar).Value = _SNAME;
+                command.Parameters.Add("@PHONE", FbDbType.VarChar).Value = _PHONE;
+                command.Parameters.Add("@MOB", FbDbType.VarChar).Value = _MOB;
+                command.Parameters.Add("@EMAIL", FbDbType.VarChar).Value = _EMAIL;
+
+                command.Parameters.Add("@ID", FbDbType.Integer).Value = _Autono;
+
+                if (this._img != null) byts = this._img.ToArray();
+                command.Parameters.Add("@EMP_IMG", FbDbType.Binary).Value = byts;
+ 
+
+                command.Connection.Open();
+
+                command.ExecuteNonQuery();
+
+
+            }
+
+
+            catch (Exception ex)
+            {
+                throw ex;
+
+            }
+
+        }
+             
+        public static void Delete(string  _id)
+        {
+
+
+
+            iU1_Table iU1_TableD = new iU1_Table();
+            try
+            {
+
+
+                FbCommand command = new FbCommand("DELETEUSER", iU1_TableD.cnn);
+                command.Parameters.Add("@ID", FbDbType.Integer).Value = _id;
+    
+
+
+                command.CommandType = CommandType.StoredProcedure;
+
+                 
+                 command.Connection.Open();
+
+                 command.ExecuteNonQuery ();
+
+                  
+
+            }
+
+
+            catch (Exception ex)
+            {
+                throw ex;
+
+            }
+
+
+        }
+
+        
+     
+        public static  void  AddField(string _string)
+        {
+           
+            try
+            {
+
+
+               iU1_Table iU1_TableD = new iU1_Table();
+                iU1_TableD.OpenCon();
+ 
+                FbCommand command = new FbCommand(_string, iU1_TableD.cnn);
+ 
+
+                command.ExecuteScalar ();
+                           
+
+            
+            }
+
+
+
+            catch (Exception ex)
+            {
+            throw ex;
+
+
+             }
+         }
+
+        public static void DropField(string _string)
+        {
+
+            try
+            {
+                
+                iU1_Table iU1_TableD = new iU1_Table();
+                iU1_TableD.OpenCon();
+
+                 FbCommand command = new FbCommand(_string, iU1_TableD.cnn);
+
+                command.ExecuteScalar ();
+                iU1_TableD.CloseCon();
+            
+            }
+
+            catch (Exception ex)
+            {
+            throw ex;
+            }
+        }
+
+        public static void BackUp(string _Pstring)
+            {
+
+            try
+            {
+
+                FirebirdSql.Data.Services.FbBackup backupSvc = new FirebirdSql.Data.Services.FbBackup();
+
+                backupSvc.BackupFiles.Add(new FirebirdSql.Data.Services.FbBackupFile(_Pstring.ToUpper (),12485));
+                // database connection
+                backupSvc.ConnectionString = connstring;
+                backupSvc.Execute();
+            }
+
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+          
+
+
+ 
+    public  static  void  CreateData()
+     {
+                     FbConnectionStringBuilder cb = new FbConnectionStringBuilder();
+                     cb.ServerType  = FbServerType.Embedded ;
+                     cb.Database     = "CRM.fdb";
+                     cb.UserID       = "SYSDBA";
+                     cb.Password     = "<password>";
+ 
+
+                     if (System.IO.File.Exists(cb.Database))
+                     {
+                         System.IO.File.Delete(cb.Database);
+                     }
+
+                     FbConnection.CreateDatabase(cb.ToString());
+
+
+}
+        public static void  ReStore (string _Pstring)
+    {
+          try
+           {
+                FirebirdSql.Data.FirebirdClient.FbConnection.ClearAllPools();
+
+                FirebirdSql.Data.Services.FbRestore restoreSvc   = new FirebirdSql.Data.Services.FbRestore();
+
+                restoreSvc.BackupFiles.Add(new FirebirdSql.Data.Services.FbBackupFile(_Pstring.ToUpper (), 12485));
+                // settings
+                restoreSvc.Options = FirebirdSql.Data.Services.FbRestoreFlags.Replace;
+                restoreSvc.Verbose = false;
+                // database connection
+
+                restoreSvc.ConnectionString = connstring;
+                restoreSvc.Execute();
+
+            }
+
+
+
+
+            catch (Exception ex)
+            {
+            throw ex;
+            }
+      }
+       
+    
+    public  static string 
+    Connection()
+        
+          {
+              try
+              {
+
+                  iU1_Table iU1_TableD = new iU1_Table();
+                  return FbConnection.GetPooledConnectionCount(iU1_TableD.cnn).ToString();
+               
+            }
+
+
+         catch(Exception ee )
+         { 
+               throw ee;
+
+          }
+
+       }
+
+    public static void CreateUser()
+    {
+        try
+        {
+     
+
+        }
+        catch (Exception)
+        {
+
+        }
+
+    }
+
+#endregion 
+
+#region Properties
+
+    public string FName
+    {
+        get { return _Fname; }
+        set { _Fname  = value; }
+    }
+    public int Uid
+    {
+        get { return _Uid; }
+        set { _Uid = value; }
+    }
+    public   int Field
+    {
+        get { return _Field01; }
+        set { _Field01 = value; }
+    }
+    public int  AutoNo
+    {
+        get { return _Autono; }
+        set { _Autono = value; }
+    }
+
+    public string FNAME
+    {
+        get { return _FNAME; }
+        set { if (value == null)_FNAME = " "; else 
+        _FNAME = value; }
+    }
+
+    public string LNAME 
+    {
+        get { return _LANEM; }
+        set { if (value == null) _LANEM = " "; else 
+        _LANEM = value; }
+    }
+
+    public string SNAME 
+    {
+        get { return _SNAME; }
+        set { if (value == null) _SNAME = " "; else 
+        _SNAME = value; }
+    }
+
+    public string PHONE 
+    {
+        get { return _PHONE; }
+        set { if (value == null) _PHONE = " "; else 
+        _PHONE = value; }
+    }
+
+
+
+
+    public string  MOB
+    {
+        get { return _MOB; }
+        set { if (value == null) _MOB = " "; else 
+        _MOB = value; }
+    }
+
+
+
+
+    public string EMAIL
+    {
+        get { return _EMAIL; }
+        set { if (value == null) _EMAIL = " "; else 
+        _EMAIL = value; }
+    }
+
+ 
+    public MemoryStream Image
+    {
+            get { return _img; }
+            set { _img = value; }
+    }
+
+#endregion
+    }
+}
