@@ -168,6 +168,7 @@ namespace FireB
                            command.Parameters.Add("@IMG", FbDbType.Binary).Value = byts;
                            command.Connection.Open();
                            command.ExecuteNonQuery();
+                           command.Connection.Close();
 
                        }
                        catch (Exception ex)
@@ -205,6 +206,7 @@ namespace FireB
                 command.Connection.Open();
 
                 command.ExecuteNonQuery();
+                command.Connection.Close();
 
 
             }
@@ -239,6 +241,7 @@ namespace FireB
                  command.Connection.Open();
 
                  command.ExecuteNonQuery ();
+                 command.Connection.Close();
 
                   
 
@@ -270,6 +273,7 @@ namespace FireB
  
 
                 command.ExecuteScalar ();
+                iU1_TableD.CloseCon();
                            
 
             
