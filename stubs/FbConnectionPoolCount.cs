@@ -9,7 +9,7 @@ namespace FirebirdSql.Data.FirebirdClient
 {
     public static class FbConnectionPoolCount
     {
-        const BindingFlags Hidden = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
+        const BindingFlags AnyMember = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static;
 
         extension(FbConnection)
         {
@@ -29,8 +29,8 @@ namespace FirebirdSql.Data.FirebirdClient
 
         static object Read(System.Type type, object target, string name)
         {
-            PropertyInfo property = type.GetProperty(name, Hidden);
-            return property != null ? property.GetValue(target) : type.GetField(name, Hidden).GetValue(target);
+            PropertyInfo property = type.GetProperty(name, AnyMember);
+            return property != null ? property.GetValue(target) : type.GetField(name, AnyMember).GetValue(target);
         }
     }
 }
