@@ -68,9 +68,8 @@ namespace FireB
                  command.CommandType = CommandType.StoredProcedure;
 
                 dataAdapter1.SelectCommand = command;
-                 dataAdapter1.Fill(dataTablered);
-
-                  iU1_TableD.CloseCon();
+                 try { dataAdapter1.Fill(dataTablered); }
+                 finally { iU1_TableD.CloseCon(); }
                 return   dataTablered;
             }
             catch (Exception ex)
@@ -167,8 +166,8 @@ namespace FireB
                                
                            command.Parameters.Add("@IMG", FbDbType.Binary).Value = byts;
                            command.Connection.Open();
-                           command.ExecuteNonQuery();
-                           command.Connection.Close();
+                           try { command.ExecuteNonQuery(); }
+                           finally { command.Connection.Close(); }
 
                        }
                        catch (Exception ex)
@@ -205,8 +204,8 @@ namespace FireB
 
                 command.Connection.Open();
 
-                command.ExecuteNonQuery();
-                command.Connection.Close();
+                try { command.ExecuteNonQuery(); }
+                finally { command.Connection.Close(); }
 
 
             }
@@ -240,8 +239,8 @@ namespace FireB
                  
                  command.Connection.Open();
 
-                 command.ExecuteNonQuery ();
-                 command.Connection.Close();
+                 try { command.ExecuteNonQuery (); }
+                 finally { command.Connection.Close(); }
 
                   
 
@@ -272,8 +271,8 @@ namespace FireB
                 FbCommand command = new FbCommand(_string, iU1_TableD.cnn);
  
 
-                command.ExecuteScalar ();
-                iU1_TableD.CloseCon();
+                try { command.ExecuteScalar (); }
+                finally { iU1_TableD.CloseCon(); }
                            
 
             
@@ -300,8 +299,8 @@ namespace FireB
 
                  FbCommand command = new FbCommand(_string, iU1_TableD.cnn);
 
-                command.ExecuteScalar ();
-                iU1_TableD.CloseCon();
+                try { command.ExecuteScalar (); }
+                finally { iU1_TableD.CloseCon(); }
             
             }
 
@@ -404,9 +403,9 @@ namespace FireB
 
     public static void CreateUser()
     {
+        iU1_Table iU1_TableD = new iU1_Table();
         try
         {
-            iU1_Table iU1_TableD = new iU1_Table();
             iU1_TableD.OpenCon();
 
             foreach (string sql in new string[] {
@@ -436,12 +435,14 @@ namespace FireB
                 FbCommand command = new FbCommand(sql, iU1_TableD.cnn);
                 command.ExecuteNonQuery();
             }
-
-            iU1_TableD.CloseCon();
         }
         catch (Exception)
         {
 
+        }
+        finally
+        {
+            iU1_TableD.CloseCon();
         }
 
     }

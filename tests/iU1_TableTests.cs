@@ -45,11 +45,18 @@ public class iU1_TableTests
             "SELECT COUNT(*) FROM MON$ATTACHMENTS WHERE MON$ATTACHMENT_ID <> CURRENT_CONNECTION AND MON$SYSTEM_FLAG = 0").Equals(0L));
     }
 
-    static void Save(string name, byte[] photo = null)
+    static void AssertAllConnectionsClosed()
+    {
+        FbConnection.ClearAllPools();
+        Assert.Equal("0", iU1_Table.Connection());
+    }
+
+    static iU1_Table Save(string name, byte[] photo = null)
     {
         iU1_Table user = new iU1_Table { FName = name, FNAME = "F" + name, LNAME = "L" + name, SNAME = "S" + name,
             PHONE = "P" + name, MOB = "M" + name, EMAIL = name + "@crm", Image = photo == null ? null : new MemoryStream(photo) };
         user.Save();
+        return user;
     }
 
     static string[] Names() => iU1_Table.iU1_TableD().Rows.Cast<DataRow>().Select(row => (string)row["USERNAME"]).ToArray();
@@ -86,14 +93,17 @@ public class iU1_TableTests
         Assert.Equal(new[] { "AUTONO", "USERNAME", "FNAME", "LNAME", "SNAME", "PHONE", "MOB", "EMAIL" },
             iU1_Table.iU1_TableD().Columns.Cast<DataColumn>().Select(column => column.ColumnName));
         iU1_Table.Delete("1");
+        iU1_Table.CreateUser();
+        AssertAllConnectionsClosed();
     }
 
     [Fact]
     public void SaveThenListShowsBothUsers()
     {
         Save("ann");
-        Save("bob");
+        Save("bob").Save();
         DataRowCollection rows = iU1_Table.iU1_TableD().Rows;
+        Assert.Equal(3, rows.Count);
         Assert.Equal(new object[] { 1, "ann", "Fann", "Lann", "Sann", "Pann", "Mann", "ann@crm" }, rows[0].ItemArray);
         Assert.Equal(new object[] { 2, "bob", "Fbob", "Lbob", "Sbob", "Pbob", "Mbob", "bob@crm" }, rows[1].ItemArray);
     }
@@ -115,6 +125,7 @@ public class iU1_TableTests
         iU1_Table user = new iU1_Table("1");
         user.PHONE = "555";
         user.Update();
+        user.Update();
         Assert.Equal("555", new iU1_Table("1").PHONE);
     }
 
@@ -125,6 +136,7 @@ public class iU1_TableTests
         Save("bob");
         iU1_Table.Delete("1");
         Assert.Equal(new[] { "bob" }, Names());
+        AssertAllConnectionsClosed();
     }
 
     [Fact]
@@ -135,6 +147,7 @@ public class iU1_TableTests
         Assert.Equal(1L, Scalar(columns));
         iU1_Table.DropField("ALTER TABLE IU1 DROP NOTE");
         Assert.Equal(0L, Scalar(columns));
+        AssertAllConnectionsClosed();
     }
 
     [Fact]
@@ -169,20 +182,7 @@ public class iU1_TableTests
     [Fact]
     public void BadInputThrows()
     {
-        // a call that throws leaves its connection open: run these on a database of their own, with pools of their own
-        FbConnection.ClearAllPools();
-        Directory.SetCurrentDirectory(Directory.CreateDirectory("bad").FullName);
-        try
-        {
-            iU1_Table.CreateData();
-            iU1_Table.CreateUser();
-            Assert.ThrowsAny<Exception>(() => iU1_Table.Delete("one"));
-            Assert.ThrowsAny<Exception>(() => iU1_Table.AddField("ALTER TABLE NOPE ADD X INTEGER"));
-        }
-        finally
-        {
-            FbConnection.ClearAllPools();
-            Directory.SetCurrentDirectory("..");
-        }
+        Assert.ThrowsAny<Exception>(() => iU1_Table.Delete("one"));
+        Assert.ThrowsAny<Exception>(() => iU1_Table.AddField("ALTER TABLE NOPE ADD X INTEGER"));
     }
 }
