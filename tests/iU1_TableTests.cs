@@ -74,8 +74,7 @@ public class iU1_TableTests
     [Fact]
     public void ConnectionCountsThePool()
     {
-        FbConnection.ClearAllPools();
-        Assert.Equal("0", iU1_Table.Connection());
+        AssertAllConnectionsClosed();
         iU1_Table first = new iU1_Table(), second = new iU1_Table();
         first.OpenCon();
         second.OpenCon();
@@ -83,8 +82,7 @@ public class iU1_TableTests
         first.CloseCon();
         second.CloseCon();
         Assert.Equal("2", iU1_Table.Connection());
-        FbConnection.ClearAllPools();
-        Assert.Equal("0", iU1_Table.Connection());
+        AssertAllConnectionsClosed();
     }
 
     [Fact]
