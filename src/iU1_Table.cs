@@ -10,12 +10,12 @@ namespace FireB
 {
     public   class  iU1_Table
     {
-        private string _Fname;
+        private string _UserName;
         private int _Uid;
-        private int _Field01;
+        private int _Field;
         private int _Autono;
         private string _FNAME;
-        private string _LANEM;
+        private string _LNAME;
         private string _SNAME;
         private string _PHONE;
         private string _MOB;
@@ -153,10 +153,10 @@ namespace FireB
                            FbCommand command = new FbCommand("INSERTUSER", cnn);
                            command.CommandType = CommandType.StoredProcedure;
 
-                           command.Parameters.Add("@USERNAME", FbDbType.VarChar).Value = this._Fname;
+                           command.Parameters.Add("@USERNAME", FbDbType.VarChar).Value = this._UserName;
                                           
                            command.Parameters.Add("@F_NAME", FbDbType.VarChar).Value = _FNAME;
-                           command.Parameters.Add("@L_NAME", FbDbType.VarChar).Value = _LANEM;
+                           command.Parameters.Add("@L_NAME", FbDbType.VarChar).Value = _LNAME;
                            command.Parameters.Add("@S_NAME", FbDbType.VarChar).Value = _SNAME;
                            command.Parameters.Add("@PHONE", FbDbType.VarChar).Value = _PHONE;
                            command.Parameters.Add("@MOB", FbDbType.VarChar).Value = _MOB;
@@ -187,10 +187,10 @@ namespace FireB
                 FbCommand command = new FbCommand("UPDATEUSER", cnn);
                 command.CommandType = CommandType.StoredProcedure;
 
-                command.Parameters.Add("@USERNAME", FbDbType.VarChar).Value = this._Fname;
+                command.Parameters.Add("@USERNAME", FbDbType.VarChar).Value = this._UserName;
  
                 command.Parameters.Add("@F_NAME", FbDbType.VarChar).Value = _FNAME;
-                command.Parameters.Add("@L_NAME", FbDbType.VarChar).Value = _LANEM;
+                command.Parameters.Add("@L_NAME", FbDbType.VarChar).Value = _LNAME;
                 command.Parameters.Add("@S_NAME", FbDbType.VarChar).Value = _SNAME;
                 command.Parameters.Add("@PHONE", FbDbType.VarChar).Value = _PHONE;
                 command.Parameters.Add("@MOB", FbDbType.VarChar).Value = _MOB;
@@ -453,8 +453,8 @@ namespace FireB
 
     public string FName
     {
-        get { return _Fname; }
-        set { _Fname  = value; }
+        get { return _UserName; }
+        set { _UserName  = value; }
     }
     public int Uid
     {
@@ -463,8 +463,8 @@ namespace FireB
     }
     public   int Field
     {
-        get { return _Field01; }
-        set { _Field01 = value; }
+        get { return _Field; }
+        set { _Field = value; }
     }
     public int  AutoNo
     {
@@ -481,9 +481,9 @@ namespace FireB
 
     public string LNAME 
     {
-        get { return _LANEM; }
-        set { if (value == null) _LANEM = " "; else 
-        _LANEM = value; }
+        get { return _LNAME; }
+        set { if (value == null) _LNAME = " "; else 
+        _LNAME = value; }
     }
 
     public string SNAME 
