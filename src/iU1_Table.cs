@@ -59,18 +59,18 @@ namespace FireB
             try
             {
 
-             iU1_Table iU1_TableD = new iU1_Table();
-             iU1_TableD.OpenCon();
-                DataTable dataTablered = new DataTable();
-                FbDataAdapter dataAdapter1 = new FbDataAdapter();
+             iU1_Table table = new iU1_Table();
+             table.OpenCon();
+                DataTable dataTable = new DataTable();
+                FbDataAdapter dataAdapter = new FbDataAdapter();
               
-                 FbCommand command = new FbCommand("SELECTUSER", iU1_TableD.cnn);
+                 FbCommand command = new FbCommand("SELECTUSER", table.cnn);
                  command.CommandType = CommandType.StoredProcedure;
 
-                dataAdapter1.SelectCommand = command;
-                 try { dataAdapter1.Fill(dataTablered); }
-                 finally { iU1_TableD.CloseCon(); }
-                return   dataTablered;
+                dataAdapter.SelectCommand = command;
+                 try { dataAdapter.Fill(dataTable); }
+                 finally { table.CloseCon(); }
+                return   dataTable;
             }
             catch (Exception ex)
             {
@@ -84,7 +84,7 @@ namespace FireB
             try
             {
 
-              iU1_Table  iU1_TableD = new iU1_Table ();
+              iU1_Table  table = new iU1_Table ();
              
                 DataSet dataset = new DataSet();
                 FbDataAdapter dataAdapter = new FbDataAdapter();
@@ -128,7 +128,7 @@ namespace FireB
 
                 }
 
-                iU1_TableD.cnn.Close();
+                table.cnn.Close();
 
 
 
@@ -146,7 +146,7 @@ namespace FireB
         public void Save()
                    {
 
-                       byte[] byts = null;
+                       byte[] bytes = null;
 
                        try
                        {
@@ -162,9 +162,9 @@ namespace FireB
                            command.Parameters.Add("@MOB", FbDbType.VarChar).Value = _MOB;
                            command.Parameters.Add("@EMAIL", FbDbType.VarChar).Value = _EMAIL;
 
-                           if (this._img !=null)  byts = this._img.ToArray();
+                           if (this._img !=null)  bytes = this._img.ToArray();
                                
-                           command.Parameters.Add("@IMG", FbDbType.Binary).Value = byts;
+                           command.Parameters.Add("@IMG", FbDbType.Binary).Value = bytes;
                            command.Connection.Open();
                            try { command.ExecuteNonQuery(); }
                            finally { command.Connection.Close(); }
@@ -179,7 +179,7 @@ namespace FireB
 
         public void Update()
         {
-            byte[] byts = null;
+            byte[] bytes = null;
             try
             {
 
@@ -198,8 +198,8 @@ namespace FireB
 
                 command.Parameters.Add("@ID", FbDbType.Integer).Value = _Autono;
 
-                if (this._img != null) byts = this._img.ToArray();
-                command.Parameters.Add("@EMP_IMG", FbDbType.Binary).Value = byts;
+                if (this._img != null) bytes = this._img.ToArray();
+                command.Parameters.Add("@EMP_IMG", FbDbType.Binary).Value = bytes;
  
 
                 command.Connection.Open();
@@ -224,12 +224,12 @@ namespace FireB
 
 
 
-            iU1_Table iU1_TableD = new iU1_Table();
+            iU1_Table table = new iU1_Table();
             try
             {
 
 
-                FbCommand command = new FbCommand("DELETEUSER", iU1_TableD.cnn);
+                FbCommand command = new FbCommand("DELETEUSER", table.cnn);
                 command.Parameters.Add("@ID", FbDbType.Integer).Value = _id;
     
 
@@ -265,14 +265,14 @@ namespace FireB
             {
 
 
-               iU1_Table iU1_TableD = new iU1_Table();
-                iU1_TableD.OpenCon();
+               iU1_Table table = new iU1_Table();
+                table.OpenCon();
  
-                FbCommand command = new FbCommand(_string, iU1_TableD.cnn);
+                FbCommand command = new FbCommand(_string, table.cnn);
  
 
                 try { command.ExecuteScalar (); }
-                finally { iU1_TableD.CloseCon(); }
+                finally { table.CloseCon(); }
                            
 
             
@@ -294,13 +294,13 @@ namespace FireB
             try
             {
                 
-                iU1_Table iU1_TableD = new iU1_Table();
-                iU1_TableD.OpenCon();
+                iU1_Table table = new iU1_Table();
+                table.OpenCon();
 
-                 FbCommand command = new FbCommand(_string, iU1_TableD.cnn);
+                 FbCommand command = new FbCommand(_string, table.cnn);
 
                 try { command.ExecuteScalar (); }
-                finally { iU1_TableD.CloseCon(); }
+                finally { table.CloseCon(); }
             
             }
 
@@ -387,8 +387,8 @@ namespace FireB
               try
               {
 
-                  iU1_Table iU1_TableD = new iU1_Table();
-                  return FbConnection.GetPooledConnectionCount(iU1_TableD.cnn).ToString();
+                  iU1_Table table = new iU1_Table();
+                  return FbConnection.GetPooledConnectionCount(table.cnn).ToString();
                
             }
 
@@ -403,10 +403,10 @@ namespace FireB
 
     public static void CreateUser()
     {
-        iU1_Table iU1_TableD = new iU1_Table();
+        iU1_Table table = new iU1_Table();
         try
         {
-            iU1_TableD.OpenCon();
+            table.OpenCon();
 
             foreach (string sql in new string[] {
                 "CREATE TABLE IU1 (AUTONO INTEGER GENERATED BY DEFAULT AS IDENTITY PRIMARY KEY, USERNAME VARCHAR(50), " +
@@ -432,7 +432,7 @@ namespace FireB
                     "PHONE = :PHONE, MOB = :MOB, EMAIL = :EMAIL, IMG = :EMP_IMG WHERE AUTONO = :ID; END",
                 "CREATE PROCEDURE DELETEUSER (ID INTEGER) AS BEGIN DELETE FROM IU1 WHERE AUTONO = :ID; END" })
             {
-                FbCommand command = new FbCommand(sql, iU1_TableD.cnn);
+                FbCommand command = new FbCommand(sql, table.cnn);
                 command.ExecuteNonQuery();
             }
         }
@@ -442,7 +442,7 @@ namespace FireB
         }
         finally
         {
-            iU1_TableD.CloseCon();
+            table.CloseCon();
         }
 
     }
