@@ -84,7 +84,6 @@ namespace FireB
             try
             {
 
-              iU1_Table  table = new iU1_Table ();
              
                 DataSet dataset = new DataSet();
                 FbDataAdapter dataAdapter = new FbDataAdapter();
@@ -128,7 +127,6 @@ namespace FireB
 
                 }
 
-                table.cnn.Close();
 
 
 
